@@ -110,7 +110,7 @@ namespace GoogleChartSharp
         /// </summary>
         private void AddAxisEntries(List<string> parts, string name, System.Func<ChartAxis, string> entry)
         {
-            var entries = _axes.Select((a, i) => entry(a) == null ? null : i + entry(a)).Where(e => e != null).ToArray();
+            var entries = _axes.Select((a, i) => new { Index = i, Entry = entry(a) }).Where(x => x.Entry != null).Select(x => x.Index + x.Entry).ToArray();
             if (entries.Length > 0)
                 parts.Add(name + string.Join("|", entries));
         }
