@@ -88,7 +88,7 @@ namespace SpeedMonitor
             var startTime = passData.Time;
             try
             {
-                var response = (HttpWebResponse)req.EndGetResponse(r);
+                var response = req.EndGetResponse(r);
                 var stream = response.GetResponseStream();
                 var sr = new StreamReader(stream);
                 // The body is read fully so the time includes transferring it, not just the
@@ -111,7 +111,7 @@ namespace SpeedMonitor
         {
             if (timedOut)
             {
-                HttpWebRequest request = (HttpWebRequest)state;
+                WebRequest request = (WebRequest)state;
                 if (request != null)
                     request.Abort();
                 Last = -1;

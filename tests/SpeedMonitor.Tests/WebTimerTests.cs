@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace SpeedMonitor.Tests
@@ -24,6 +26,27 @@ namespace SpeedMonitor.Tests
             t.URL = new Uri("example.com/page", UriKind.Relative);
             Assert.Equal("http://example.com/page", t.URL.OriginalString);
             Assert.True(t.URL.IsAbsoluteUri);
+        }
+
+        [Fact]
+        public void AFileUrlIsTimedLikeAPage()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "ok");
+            try
+            {
+                var t = new WebTimer(new Uri(file));
+                t.Tick();
+                // The time is recorded by the response callback on a thread-pool thread.
+                for (int i = 0; i < 100 && t.Last1000.Count == 0; i++)
+                    Thread.Sleep(100);
+                Assert.Equal(1, t.Last1000.Count);
+                Assert.True(t.Last >= 0, "time was " + t.Last);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }
