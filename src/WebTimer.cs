@@ -88,21 +88,27 @@ namespace SpeedMonitor
             var startTime = passData.Time;
             try
             {
-                var response = req.EndGetResponse(r);
-                var stream = response.GetResponseStream();
-                var sr = new StreamReader(stream);
-                // The body is read fully so the time includes transferring it, not just the
-                // headers.
-                var msg = sr.ReadToEnd();
-                response.Close();
-                stream.Close();
-                sr.Close();
+                using (var response = req.EndGetResponse(r))
+                using (var stream = response.GetResponseStream())
+                using (var sr = new StreamReader(stream))
+                {
+                    // The body is read fully so the time includes transferring it, not just the
+                    // headers.
+                    var msg = sr.ReadToEnd();
+                }
                 Last = (int)Math.Round((DateTime.Now - startTime).TotalMilliseconds);
             }
             catch (System.Net.WebException webEx)
             {
-                // Only WebException is caught; a failed request records -1, which enters the
-                // histories like a real time.
+                // A failed request records -1, which enters the histories like a real time. The
+                // response of an error status is closed to free its connection.
+                if (webEx.Response != null)
+                    webEx.Response.Close();
+                Last = -1;
+            }
+            catch (IOException)
+            {
+                // A connection that drops while the body is read is a failed request too.
                 Last = -1;
             }
         }

@@ -40,7 +40,7 @@ namespace SpeedMonitor.Tests
                 // The time is recorded by the response callback on a thread-pool thread.
                 for (int i = 0; i < 100 && t.Last1000.Count == 0; i++)
                     Thread.Sleep(100);
-                Assert.Equal(1, t.Last1000.Count);
+                Assert.Single(t.Last1000);
                 Assert.True(t.Last >= 0, "time was " + t.Last);
             }
             finally
