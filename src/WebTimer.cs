@@ -101,10 +101,12 @@ namespace SpeedMonitor
             catch (System.Net.WebException webEx)
             {
                 // A failed request records -1, which enters the histories like a real time. The
-                // response of an error status is closed to free its connection.
+                // response of an error status is closed to free its connection. A request aborted
+                // on timeout was already recorded by ScanTimeoutCallback.
                 if (webEx.Response != null)
                     webEx.Response.Close();
-                Last = -1;
+                if (webEx.Status != WebExceptionStatus.RequestCanceled)
+                    Last = -1;
             }
             catch (IOException)
             {
