@@ -33,7 +33,7 @@ namespace SpeedMonitor
 
             // The URL list file sits beside the executable name with ".smu" in place of ".exe",
             // e.g. "SpeedMonitor.exe" gives "SpeedMonitor.smu".
-            _fName = System.AppDomain.CurrentDomain.FriendlyName.Replace(".exe","") + ".smu";
+            _fName = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, System.AppDomain.CurrentDomain.FriendlyName.Replace(".exe","") + ".smu");
             _timers = new WebTimers();
             // Loading must happen before DataContext is set so the grid binds to the filled
             // collection.
