@@ -30,6 +30,8 @@ namespace SpeedMonitor
                 this.Show();
                 this.WindowState = System.Windows.WindowState.Normal;
             };
+            // Disposing the icon on close removes it from the tray when the program exits.
+            this.Closed += (sender, args) => ni.Dispose();
 
             // The URL list file sits beside the executable name with ".smu" in place of ".exe",
             // e.g. "SpeedMonitor.exe" gives "SpeedMonitor.smu".
