@@ -91,8 +91,9 @@ namespace SpeedMonitor
 
         internal void SaveURLs(string file)
         {
-            // One URL per line, in grid order; LoadURLs reads the same format.
-            File.WriteAllLines(file, Timers.Select(t => t.URL.OriginalString));
+            // One URL per line, in grid order; LoadURLs reads the same format. A row committed
+            // without a URL has none to save.
+            File.WriteAllLines(file, Timers.Where(t => t.URL != null).Select(t => t.URL.OriginalString));
         }
 
         internal void LoadURLs(string file)

@@ -95,6 +95,7 @@ namespace SpeedMonitor.Tests
             {
                 var saved = new WebTimers();
                 saved.Timers.Add(new WebTimer(new Uri("http://b.example/x")));
+                saved.Timers.Add(new WebTimer());
                 saved.Timers.Add(new WebTimer(new Uri("http://a.example/")));
                 saved.SaveURLs(file);
                 var loaded = new WebTimers();
