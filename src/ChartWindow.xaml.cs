@@ -23,7 +23,7 @@ namespace SpeedMonitor
         public static void ShowWindow(WebTimer wt)
         {
 
-            if (wt == null || wt == null || wt.Last100.Count < 1) return;
+            if (wt == null || wt.Last100.Count < 1) return;
 
             var site = wt.URL.OriginalString;
             var last = wt.Last100.ToArray();
@@ -31,7 +31,7 @@ namespace SpeedMonitor
 
             // Values are scaled so the largest becomes 100, e.g. max 400 ms gives ratio 0.25, so
             // 200 ms plots as 50.
-            double ratio = 100.0 / (double)max;
+            double ratio = 100.0 / max;
             // Values of 1 or less, including -1 failures, are left unscaled.
             var data = last.Select(i => (float)(i > 1 ? i * ratio : i)).ToArray();
 
