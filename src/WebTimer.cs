@@ -94,7 +94,7 @@ namespace SpeedMonitor
                 {
                     // The body is read fully so the time includes transferring it, not just the
                     // headers.
-                    var msg = sr.ReadToEnd();
+                    sr.ReadToEnd();
                 }
                 Last = (int)Math.Round((DateTime.Now - startTime).TotalMilliseconds);
             }
