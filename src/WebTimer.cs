@@ -72,7 +72,7 @@ namespace SpeedMonitor
             // download.
             var result = req.BeginGetResponse(new AsyncCallback(ResponseCompleted), new PassData() { Req = req, Time = DateTime.Now });
             // A request still unfinished after 5 minutes is aborted and recorded as -1.
-            ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, new WaitOrTimerCallback(ScanTimeoutCallback), req, 5 * 60 * 1000, true);
+            ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, new WaitOrTimerCallback(TimeoutCallback), req, 5 * 60 * 1000, true);
         }
 
         class PassData
@@ -102,7 +102,7 @@ namespace SpeedMonitor
             {
                 // A failed request records -1, which enters the histories like a real time. The
                 // response of an error status is closed to free its connection. A request aborted
-                // on timeout was already recorded by ScanTimeoutCallback.
+                // on timeout was already recorded by TimeoutCallback.
                 if (webEx.Response != null)
                     webEx.Response.Close();
                 if (webEx.Status != WebExceptionStatus.RequestCanceled)
@@ -115,7 +115,7 @@ namespace SpeedMonitor
             }
         }
 
-        private void ScanTimeoutCallback(object state, bool timedOut)
+        private void TimeoutCallback(object state, bool timedOut)
         {
             if (timedOut)
             {
