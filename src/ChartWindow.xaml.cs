@@ -39,14 +39,14 @@ namespace SpeedMonitor
             // The axis shows the real 0..max milliseconds even though the data is scaled.
             yAxis.SetRange(0, max);
 
-            ChartAxis zAxis = new ChartAxis(ChartAxisType.Left);
-            zAxis.AddLabel(new ChartAxisLabel("ms", 50.0f));
+            ChartAxis unitAxis = new ChartAxis(ChartAxisType.Left);
+            unitAxis.AddLabel(new ChartAxisLabel("ms", 50.0f));
 
             LineChart line = new LineChart(700, 350);
             line.SetTitle(HttpUtility.UrlEncode(site), "000000", 14);
             line.SetData(data);
             line.AddAxis(yAxis);
-            line.AddAxis(zAxis);
+            line.AddAxis(unitAxis);
             line.SetDatasetColors(new string[] { "000000" });
             // The chart image is loaded from the generated URL, so showing it needs network
             // access.
