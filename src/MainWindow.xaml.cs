@@ -166,8 +166,7 @@ namespace SpeedMonitor
                     if (!url.StartsWith("http"))
                         url = "http://" + url;
                     // Text that is not a valid URI throws here and the drop is ignored.
-                    var u = new System.Uri(url);
-                    _timers.Timers.Add(new WebTimer(u));
+                    _timers.Timers.Add(new WebTimer(new System.Uri(url)));
                 }
                 catch { return; }
             }
